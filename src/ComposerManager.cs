@@ -1,4 +1,5 @@
 using System.Collections;
+using Evvezo.Utils;
 using UnityEngine;
 
 /// <summary>

@@ -142,6 +142,11 @@ internal class FirebaseHelper : SingletonMono<FirebaseHelper>
 
     public static void SetLevel(int n)
     {
+        if (!AnalyticsHelper.Instance.useFirebaseAnalytics)
+        {
+            return;
+        }
+
         FirebaseAnalytics.SetUserProperty(LEVEL, n.ToString());
     }
 

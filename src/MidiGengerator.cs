@@ -907,10 +907,9 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
                                 {
                                     // If this row already has a widening entry, the next pitch up
                                     // (wrapping within 12 semitones) is used for the extra note.
-                                    // Dictionary.Add throws if the key is already present.
                                     int widenIdx = Utils.GetIndexOfUINote(noteNameNext);
                                     widenIdx = (widenIdx + 1) % 12;
-                                    widenNoteForThreeLevel.Add(i, Utils.GetNoteNameWithoutOctave((byte) widenIdx) + ":" + octaveNext);
+                                    widenNoteForThreeLevel[i] = Utils.GetNoteNameWithoutOctave((byte) widenIdx) + ":" + octaveNext;
                                 }
                             }
 

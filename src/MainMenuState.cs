@@ -1,0 +1,5 @@
+namespace Evvezo.PianoChallenge {
+	public enum MainMenuState {
+		HideAll
+	}
+}

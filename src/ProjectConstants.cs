@@ -1,0 +1,5 @@
+public static class ProjectConstants {
+	public static class Scenes {
+		public const string HomeUI = "HomeUI";
+	}
+}
