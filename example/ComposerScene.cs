@@ -51,7 +51,11 @@ public class ComposerScene {
 		playButton.spriteName = "PlayMusic";
 		playHereButton.spriteName = "PlayMusicContinue";
 
-		ListNodeGroupManager list = Add<ListNodeGroupManager> ("ListNotes", ui);
+		// The list's fields are set before it is enabled, as loading the scene does.
+		GameObject listObject = new GameObject ("ListNotes");
+		listObject.transform.SetParent (ui.transform);
+		listObject.SetActive (false);
+		ListNodeGroupManager list = listObject.AddComponent<ListNodeGroupManager> ();
 		scrollView = Add<UIScrollView> ("ScrollView", list.gameObject);
 		scrollView.panel = scrollView.gameObject.AddComponent<UIPanel> ();
 		UIWrapContent wrapContent = Add<UIWrapContent> ("Rows", scrollView.gameObject);
@@ -71,6 +75,7 @@ public class ComposerScene {
 		Set (list, "uiWrapContent", wrapContent);
 		Set (list, "listNoteRow", rows);
 		Set (composer, "listNoteGroup", list);
+		listObject.SetActive (true);
 
 		Set (composer, "pianoPanel", piano = Add<PianoManager> ("Piano", ui));
 		Set (piano, "octaveLabel", octaveLabel = Add<UILabel> ("Octave", piano.gameObject));
