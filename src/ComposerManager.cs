@@ -189,10 +189,10 @@ public class ComposerManager : SingletonMono<ComposerManager> {
 	}
 
 	/// <summary>
-	/// Called for each playback position; it also resets the add row to curPos at once.
+	/// Called for each playback position; the add row follows curPos one row's time later.
 	/// </summary>
 	public void OnUpdatePlaySound(int curPos){
-		SetCurRowIdx (curPos);
+		SetCurRowIdx (curPos, false);
 		RefreshAllNoteForScrolling ();
 	}
 

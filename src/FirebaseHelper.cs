@@ -54,11 +54,15 @@ internal class FirebaseHelper : SingletonMono<FirebaseHelper>
     }
 
     /// <summary>
-    /// This only clears the flag. Play time is added to the profile only in OnApplicationPause,
-    /// never here.
+    /// Adds the play time since the start or the last pause or resume, then clears the flag; the
+    /// profile is written at the next pause.
     /// </summary>
     public static void MarkGameplayEnd()
     {
+        if (playing)
+        {
+            IncreasePlayTime(Time.realtimeSinceStartup - gameplayStartTime);
+        }
         playing = false;
     }
 
@@ -86,7 +90,7 @@ internal class FirebaseHelper : SingletonMono<FirebaseHelper>
     }
 
     /// <summary>
-    /// Time is added only on pause, and both start marks move to "now" on pause and on resume, so
+    /// Total time is added only on pause, and both start marks move to "now" on pause and on resume, so
     /// each span counts once and background time never counts. If startTime is 10 and a pause comes
     /// at 70, 60 s is added; a resume at 100 resets it, and a pause at 130 adds only 30 more.
     /// </summary>

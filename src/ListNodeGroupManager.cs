@@ -51,6 +51,12 @@ public class ListNodeGroupManager : MonoBehaviour
 		}		
 	}
 
+	void OnEnable(){
+		// Handlers removed in OnDisable come back each time the list is enabled again.
+		uiScrollView.onMomentumMove += UpdateCurRowIdx;
+		uiWrapContent.onInitializeItem += OnGroupNodeNeedInitialized;
+	}
+
 	void OnDisable(){
 		uiScrollView.onMomentumMove -= UpdateCurRowIdx;
 		uiWrapContent.onInitializeItem -= OnGroupNodeNeedInitialized;

@@ -29,9 +29,11 @@ public class ListSongManager : MonoBehaviour {
 			listSongFiles = new List<SongInfoItem> ();
 		}
 
-		// Items from a previous open are destroyed first so reopening does not duplicate entries.
+		// Items from a previous open are destroyed first so reopening does not duplicate entries;
+		// they leave the grid at once, as Destroy takes effect only at the end of the frame.
 		if (listSongFiles.Count > 0) {
 			for (int i = 0; i < listSongFiles.Count; i++) {
+				listSongFiles[i].transform.SetParent (null);
 				Destroy (listSongFiles[i].gameObject);	
 			}
 

@@ -336,8 +336,8 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
     /// <summary>
     /// idx must be a continuation or a row just below the note's run, because FindRealNoteIdx
     /// searches from idx - 1. The start row's length grows by `length`, and continuation items are
-    /// written from idx onward. For example, a start of "E:4:2" at row 5 extended at idx 7 by 1
-    /// becomes "E:4:3", and row 7 gains "E:4:0".
+    /// written on the rows after the note's end. For example, a start of "E:4:2" at row 5
+    /// extended at idx 6 or 7 by 1 becomes "E:4:3", and row 7 gains "E:4:0".
     /// </summary>
     public MidiActionStatus IncreaseNoteLengthAtIndex(int idx, string noteName, int octave, int length = 1)
     {
@@ -397,7 +397,7 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
 
         for (int i = 0; i < length; i++)
         {
-            AddDummyNoteAtIndex(idx + i, noteName, octave);
+            AddDummyNoteAtIndex(holdRealNoteIdx + holdRealNoteLength + i, noteName, octave);
         }
 
         return MidiActionStatus.Success;
@@ -554,7 +554,7 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
 
     public void GenListNotesToMidiFile()
     {
-        if (listLineNotes == null || (listLineNotes != null && listLineNotes.Count <= 0))
+        if (listLineNotes == null || (listLineNotes != null && listLineNotes.All(string.IsNullOrEmpty)))
         {
             SingletonMono<ComposerManager>.Instance.OnOpenNoticeDialog("Notice", "Empty note list. Please check again.");
             return;
@@ -574,7 +574,7 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
 
     public void GenListNotesToMidiFileAndPublish(System.Action<bool> callBack)
     {
-        if (listLineNotes == null || (listLineNotes != null && listLineNotes.Count <= 0))
+        if (listLineNotes == null || (listLineNotes != null && listLineNotes.All(string.IsNullOrEmpty)))
         {
             SingletonMono<ComposerManager>.Instance.OnOpenNoticeDialog("Notice", "Empty note list. Please check again.");
             return;
@@ -845,7 +845,7 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
                             break;
                         }
                     }
-                    if (length != newLength)
+                    if (newLength < length)
                     {
                         countNotesOnLine[i] = noteName + ":" + octave + ":" + newLength;
                         length = newLength;
@@ -865,8 +865,8 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
         }
 
         // This picks the most frequent length, and on a tie the entry that comes later in
-        // enumeration wins. Aggregate throws on an empty dictionary, so this relies on at least
-        // one row having a note.
+        // enumeration wins. Aggregate throws on an empty dictionary, so the callers check that a
+        // row is not empty.
         durationOfBlackNote = lengthRange.Aggregate((l, r) => l.Value <= r.Value ? r : l).Key;
         Debug.LogError("durationOfBlackNote: " + durationOfBlackNote);
 
@@ -1017,9 +1017,12 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
     /// </summary>
     public void OpenMidiFile(string fileName)
     {
-        FileStream fileStream = new FileStream(Evvezo.PianoChallenge.FileSystem.SavePath(fileName), FileMode.Open);
-        MidiSequence sequence = MidiSequence.Open(fileStream);
-        fileStream.Close();
+        MidiSequence sequence;
+        using (FileStream fileStream = new FileStream(Evvezo.PianoChallenge.FileSystem.SavePath(fileName), FileMode.Open))
+        {
+            sequence = MidiSequence.Open(fileStream);
+            fileStream.Close();
+        }
         Debug.Log("Open midi successful !!!");
 
         if (sequence != null)

@@ -13,11 +13,11 @@ public class TempoController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Text that is not a number leaves the tempo as it was; the dialog closes either way.
+	/// Text that is not a number above 0 leaves the tempo as it was; the dialog closes either way.
 	/// </summary>
 	public void OnOkClick () {
 		int tempo;
-		if (int.TryParse (tempoInput.value, out tempo)) {
+		if (int.TryParse (tempoInput.value, out tempo) && tempo > 0) {
 			SingletonMono<MidiGengerator>.Instance.tempo = tempo;
 		}
 		SingletonMono<ComposerManager>.Instance.OnCloseTempoClick ();

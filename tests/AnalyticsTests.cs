@@ -55,7 +55,7 @@ public class AnalyticsTests {
 		scene.Tap ("pause");
 		JsonElement profile = JsonDocument.Parse (File.ReadAllText (Path.Combine (Helpers.Folder, "firebaseprofile.dat"))).RootElement;
 		Assert.Equal (183 / 60f, profile.GetProperty ("totalSeconds").GetSingle (), 3);
-		Assert.Equal (121 / 60f, profile.GetProperty ("playSeconds").GetSingle (), 3);
+		Assert.Equal (122 / 60f, profile.GetProperty ("playSeconds").GetSingle (), 3);
 
 		Helpers.Start (true);
 		FirebaseHelper.IncreaseSongStarts ();

@@ -28,6 +28,13 @@ public class ComposerScreenTests {
 	public void CentringARowMakesTheNextOneCurrentAndTheAddRow () {
 		ComposerScene scene = Helpers.Start ("key C", "scroll 0", "key D");
 		Assert.Contains ("current row 1 | add row 1\nrow 0: C:5:1\nrow 1: D:5:1\n", scene.Show ());
+
+		// The list keeps following the scroll after it is disabled and enabled again.
+		GameObject list = UnityEngine.Object.FindObjectOfType<ListNodeGroupManager> ().gameObject;
+		list.SetActive (false);
+		list.SetActive (true);
+		scene.Tap ("scroll 1");
+		Assert.Contains ("current row 2 | add row 2\n", scene.Show ());
 	}
 
 	[Fact]
@@ -74,6 +81,7 @@ public class ComposerScreenTests {
 		ComposerScene scene = Helpers.Start ("tempo 90");
 		Assert.StartsWith ("tempo 90 BPM |", scene.Show ());
 		scene.Tap ("tempo abc");
+		scene.Tap ("tempo 0");
 		Assert.Equal (90, Helpers.Midi.tempo);
 		Assert.DoesNotContain ("tempo dialog", scene.Show ());
 	}

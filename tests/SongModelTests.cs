@@ -23,12 +23,23 @@ public class SongModelTests {
 		scene.Tap ("save");
 		Assert.EndsWith ("notice: Notice - Empty note list. Please check again.\n", scene.Show ());
 		Assert.False (File.Exists (Path.Combine (Helpers.Folder, "Composer.mid")));
+
+		// Rows that are all empty are an empty list too.
+		scene.Tap ("closenotice");
+		scene.Tap ("key C");
+		scene.Tap ("cell 0 C");
+		scene.Tap ("save");
+		Assert.EndsWith ("notice: Notice - Empty note list. Please check again.\n", scene.Show ());
 	}
 
 	[Fact]
 	public void PickingASavedSongLoadsItsRowsTempoAndName () {
 		ComposerScene scene = Helpers.Start ("key C", "key E", "scroll 0", "key D", "cell 1 C", "tempo 90", "name s", "save", "closenotice", "new", "songs");
 		Assert.EndsWith ("song list: s.mid\n", scene.Show ());
+		// Reopened, the list lays its item at the top, not after the old one being destroyed.
+		scene.Tap ("closesongs");
+		scene.Tap ("songs");
+		Assert.Equal (0f, UnityEngine.Object.FindObjectOfType<SongInfoItem> ().transform.localPosition.y);
 		scene.Tap ("pick s.mid");
 		Assert.Equal (new List<string> { "C:5:2,E:5:1", "C:5:0,D:5:1" }, Helpers.Midi.listLineNotes);
 		Assert.Equal ("tempo 90 BPM | song s.mid | Octave 5 | play PlayMusic | play here PlayMusicContinue\ncurrent row 1 | add row 1\nrow 0: C:5:2,E:5:1\nrow 1: C:5:0,D:5:1\n", scene.Show ());
