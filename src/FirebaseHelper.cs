@@ -90,9 +90,10 @@ internal class FirebaseHelper : SingletonMono<FirebaseHelper>
     }
 
     /// <summary>
-    /// Total time is added only on pause, and both start marks move to "now" on pause and on resume, so
-    /// each span counts once and background time never counts. If startTime is 10 and a pause comes
-    /// at 70, 60 s is added; a resume at 100 resets it, and a pause at 130 adds only 30 more.
+    /// Total time is added only on pause, and both start marks move to "now" on pause and on
+    /// resume, so each span counts once and background time never counts. If startTime is 10 and a
+    /// pause comes at 70, 60 s is added; a resume at 100 resets it, and a pause at 130 adds only 30
+    /// more.
     /// </summary>
     private void OnApplicationPause(bool pause)
     {
