@@ -98,8 +98,8 @@ public class ComposerManager : SingletonMono<ComposerManager> {
 			if (lastRoutineSetCurRowIdx == null) {
 				// Delay in seconds is noteDivision * 0.06 / tempo; e.g. 120 * 0.06 / 120 = 0.06 s.
 				// A tempo of zero gives an infinite delay.
-				float tempo = SingletonMono<MidiGengerator>.Instance.noteDivision * 0.06f / SingletonMono<MidiGengerator>.Instance.tempo;
-				lastRoutineSetCurRowIdx = StartCoroutine (SetCurAddRowIdxDelay (tempo));
+				float delayTime = SingletonMono<MidiGengerator>.Instance.noteDivision * 0.06f / SingletonMono<MidiGengerator>.Instance.tempo;
+				lastRoutineSetCurRowIdx = StartCoroutine (SetCurAddRowIdxDelay (delayTime));
 			}
 		}
 	}
