@@ -142,9 +142,7 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
     /// </summary>
     public void PlayANote(string noteName, string octave)
     {
-        int iValueNoteName1 = -1;
-        iValueNoteName1 = MidiEvent.GetNoteValue(noteName + octave);
-        Evvezo.Utils.SingletonMono<AudioManager>.Instance.PlaySound(iValueNoteName1, 1f);
+        SingletonMono<AudioManager>.Instance.PlaySound(MidiEvent.GetNoteValue(noteName + octave), 1f);
     }
 
     #region List note data
