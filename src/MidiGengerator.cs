@@ -801,12 +801,12 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
                         }
                         else
                         {
-                            string noteNameMin = noteInLine.Split(':')[0];
-                            int octaveMin = int.Parse(noteInLine.Split(':')[1]);
-                            int holdIdxMin = Utils.GetIndexOfUINote(noteNameMin) + octaveMin * 12;
+                            string noteNameMax = noteInLine.Split(':')[0];
+                            int octaveMax = int.Parse(noteInLine.Split(':')[1]);
+                            int holdIdxMax = Utils.GetIndexOfUINote(noteNameMax) + octaveMax * 12;
                             // The highest pitch wins. Ties keep the item that appeared first in
                             // the row.
-                            if (holdIdxMin < holdIdx)
+                            if (holdIdxMax < holdIdx)
                             {
                                 noteInLine = holdNotes[j];
                             }
