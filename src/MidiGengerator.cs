@@ -762,7 +762,7 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
     private MidiTrack CreateMusicTrack2()
     {
         // get most 3 note on line
-        List<string> countNotesOnLine = new List<string>();
+        List<string> topNotesOnLine = new List<string>();
         Dictionary<int, string> widenNoteForThreeLevel = new Dictionary<int, string>();
 
         for (int i = 0; i < listLineNotes.Count; i++)
@@ -814,16 +814,16 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
                     }
                 }
             }
-            countNotesOnLine.Add(noteInLine);
+            topNotesOnLine.Add(noteInLine);
         }
 
         // Count how often each note length occurs
         Dictionary<int, int> lengthRange = new Dictionary<int, int>();
-        for (int i = 0; i < countNotesOnLine.Count; i++)
+        for (int i = 0; i < topNotesOnLine.Count; i++)
         {
-            if (!string.IsNullOrEmpty(countNotesOnLine[i]))
+            if (!string.IsNullOrEmpty(topNotesOnLine[i]))
             {
-                string[] holdNoteData = countNotesOnLine[i].Split(':');
+                string[] holdNoteData = topNotesOnLine[i].Split(':');
                 int length = int.Parse(holdNoteData[2]);
                 // A length is cut down to the number of rows up to the next row that has a note.
                 // For example, a 4-row note followed by a note two rows later becomes length 2.
@@ -832,9 +832,9 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
                     string noteName = holdNoteData[0];
                     string octave = holdNoteData[1];
                     int newLength = 1;
-                    for (int j = (i + 1); j < countNotesOnLine.Count; j++)
+                    for (int j = (i + 1); j < topNotesOnLine.Count; j++)
                     {
-                        if (string.IsNullOrEmpty(countNotesOnLine[j]))
+                        if (string.IsNullOrEmpty(topNotesOnLine[j]))
                         {
                             newLength++;
                         }
@@ -845,7 +845,7 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
                     }
                     if (newLength < length)
                     {
-                        countNotesOnLine[i] = noteName + ":" + octave + ":" + newLength;
+                        topNotesOnLine[i] = noteName + ":" + octave + ":" + newLength;
                         length = newLength;
                     }
                 }
@@ -868,11 +868,11 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
         durationOfBlackNote = lengthRange.Aggregate((l, r) => l.Value <= r.Value ? r : l).Key;
         Debug.LogError("durationOfBlackNote: " + durationOfBlackNote);
 
-        for (int i = 0; i < countNotesOnLine.Count; i++)
+        for (int i = 0; i < topNotesOnLine.Count; i++)
         {
-            if (!string.IsNullOrEmpty(countNotesOnLine[i]))
+            if (!string.IsNullOrEmpty(topNotesOnLine[i]))
             {
-                string[] holdNoteData = countNotesOnLine[i].Split(':');
+                string[] holdNoteData = topNotesOnLine[i].Split(':');
 
                 int length = int.Parse(holdNoteData[2]);
                 // A note shorter than the most common length absorbs the next non-empty row. That
@@ -882,16 +882,16 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
                 {
                     string noteName = holdNoteData[0];
                     string octave = holdNoteData[1];
-                    for (int j = (i + 1); j < countNotesOnLine.Count; j++)
+                    for (int j = (i + 1); j < topNotesOnLine.Count; j++)
                     {
-                        if (!string.IsNullOrEmpty(countNotesOnLine[j]))
+                        if (!string.IsNullOrEmpty(topNotesOnLine[j]))
                         {
-                            string[] nextNoteData = countNotesOnLine[j].Split(':');
+                            string[] nextNoteData = topNotesOnLine[j].Split(':');
                             int lengthNext = int.Parse(nextNoteData[2]);
                             string noteNameNext = nextNoteData[0];
                             string octaveNext = nextNoteData[1];
                             length += lengthNext;
-                            countNotesOnLine[j] = string.Empty;
+                            topNotesOnLine[j] = string.Empty;
                             // change colors note follow length note
                             if (!noteName.Equals(noteNameNext) || !octave.Equals(octaveNext))
                             {
@@ -914,7 +914,7 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
                             break;
                         }
                     }
-                    countNotesOnLine[i] = noteName + ":" + octave + ":" + length;
+                    topNotesOnLine[i] = noteName + ":" + octave + ":" + length;
                 }
             }
         }
@@ -923,10 +923,10 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
         // second item.
         foreach (var widenKeyVal in widenNoteForThreeLevel)
         {
-            if (!string.IsNullOrEmpty(countNotesOnLine[widenKeyVal.Key]))
+            if (!string.IsNullOrEmpty(topNotesOnLine[widenKeyVal.Key]))
             {
-                string duration = countNotesOnLine[widenKeyVal.Key].Split(':')[2];
-                countNotesOnLine[widenKeyVal.Key] = countNotesOnLine[widenKeyVal.Key] + "," +
+                string duration = topNotesOnLine[widenKeyVal.Key].Split(':')[2];
+                topNotesOnLine[widenKeyVal.Key] = topNotesOnLine[widenKeyVal.Key] + "," +
                     widenKeyVal.Value + ":" + duration;
             }
         }
@@ -951,9 +951,9 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
 
         // Gen note events with best 3 notes
         List<NoteLineEvent> noteEvents = new List<NoteLineEvent>();
-        for (int i = 0; i < countNotesOnLine.Count; i++)
+        for (int i = 0; i < topNotesOnLine.Count; i++)
         {
-            string[] holdNotes = countNotesOnLine[i].Split(',');
+            string[] holdNotes = topNotesOnLine[i].Split(',');
             for (int j = 0; j < holdNotes.Length; j++)
             {
                 if (!string.IsNullOrEmpty(holdNotes[j]))
