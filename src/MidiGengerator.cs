@@ -726,14 +726,14 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
         // Delta times are relative to the previous event's row. For example, events on rows 0, 0
         // and 3 with 240 ticks per row get deltas of 0, 0 and 720. Events on the same row get
         // delta 0.
-        int firstLine = 0;
+        int prevLine = 0;
         for (int i = 0; i < noteEvents.Count; i++)
         {
             int deltaTime = 0;
-            if (firstLine < noteEvents[i].lineNum)
+            if (prevLine < noteEvents[i].lineNum)
             {
-                deltaTime = noteDivision * (noteEvents[i].lineNum - firstLine);
-                firstLine = noteEvents[i].lineNum;
+                deltaTime = noteDivision * (noteEvents[i].lineNum - prevLine);
+                prevLine = noteEvents[i].lineNum;
             }
             else
             {
@@ -974,14 +974,14 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
             noteEvents.Sort((p1, p2) => p1.CompareTo(p2));
         }
 
-        int firstLine = 0;
+        int prevLine = 0;
         for (int i = 0; i < noteEvents.Count; i++)
         {
             int deltaTime = 0;
-            if (firstLine < noteEvents[i].lineNum)
+            if (prevLine < noteEvents[i].lineNum)
             {
-                deltaTime = noteDivision * (noteEvents[i].lineNum - firstLine);
-                firstLine = noteEvents[i].lineNum;
+                deltaTime = noteDivision * (noteEvents[i].lineNum - prevLine);
+                prevLine = noteEvents[i].lineNum;
             }
             else
             {
