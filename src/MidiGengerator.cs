@@ -1094,8 +1094,7 @@ public class MidiGengerator : SingletonMono<MidiGengerator>
                     }
                 }
 
-                holdLineNum = 1;
-                SingletonMono<ComposerManager>.Instance.SetCurRowIdx(holdLineNum, true);
+                SingletonMono<ComposerManager>.Instance.SetCurRowIdx(1, true);
                 SingletonMono<ComposerManager>.Instance.SetAndRefreshListNoteGroup(false);
                 SingletonMono<ComposerManager>.Instance.ListNoteResetChildrenPositions();
             }
