@@ -97,7 +97,7 @@ public class ComposerManager : SingletonMono<ComposerManager> {
 		} else {
 			if (lastRoutineSetCurRowIdx == null) {
 				// Delay in seconds is noteDivision * 0.06 / tempo; e.g. 120 * 0.06 / 120 = 0.06 s.
-				// A tempo of zero gives an infinite delay.
+				// The tempo dialog takes only tempos above 0.
 				float delayTime = SingletonMono<MidiGengerator>.Instance.noteDivision * 0.06f / SingletonMono<MidiGengerator>.Instance.tempo;
 				lastRoutineSetCurRowIdx = StartCoroutine (SetCurAddRowIdxDelay (delayTime));
 			}
